@@ -15,6 +15,8 @@ namespace IR_generator
         public ClsIrGen IrGen;
         public TreeView TrvConfig = new TreeView();
         public ToolStripStatusLabel LblStatus = new ToolStripStatusLabel();
+        // where the selected node is kept from one run to the next
+        string SelectedFile = Path.Combine(Application.LocalUserAppDataPath, "SelectedNode.txt");
 
         public FrmMain()
         {
@@ -29,6 +31,8 @@ namespace IR_generator
                 new ToolStripMenuItem("&Open...", null, MnuOpen_Click),
                 new ToolStripMenuItem("&Save...", null, MnuSave_Click),
                 new ToolStripMenuItem("E&xit", null, (s, e) => Close())));
+            MnuMain.Items.Add(new ToolStripMenuItem("&Edit", null,
+                new ToolStripMenuItem("&Amplifier...", null, (s, e) => EditAmp())));
             MnuMain.Items.Add(new ToolStripMenuItem("&Code", null,
                 new ToolStripMenuItem("&Record", null, (s, e) => RecordCode(false)),
                 new ToolStripMenuItem("Record &455 kHz", null, (s, e) => RecordCode(true)),
@@ -51,8 +55,11 @@ namespace IR_generator
             Com = new ClsCom(this);
             Com.ReOpen();
             NewConfig(14045);
+            if (File.Exists(SelectedFile))
+            {
+                SelectTag(new NodeTag(File.ReadAllText(SelectedFile)));
+            }
         }
-
         // stops the interface and closes the port on leaving
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
@@ -61,6 +68,10 @@ namespace IR_generator
                 Com.StopInt();
             }
             Com.Close();
+            if (SelectedTag() != null)
+            {
+                File.WriteAllText(SelectedFile, SelectedTag().ToString());
+            }
             base.OnFormClosing(e);
         }
 
@@ -144,6 +155,26 @@ namespace IR_generator
                 else
                 {
                     ShowResult(Com.PC_SAVETOI2C(Code));
+                }
+            }
+        }
+
+        // edits the selected amplifier's settings on a copy
+        void EditAmp()
+        {
+            NodeTag Tag = SelectedTag();
+            if (Tag == null || Tag.Type != 0)
+            {
+                return;
+            }
+            ClsAmpData Copy = new ClsAmpData();
+            IrGen.AmpData[Tag.AmpNr].CopyTo(Copy);
+            using (FrmAmp Frm = new FrmAmp(Copy))
+            {
+                if (Frm.ShowDialog(this) == DialogResult.OK)
+                {
+                    Copy.CopyTo(IrGen.AmpData[Tag.AmpNr]);
+                    FillTree();
                 }
             }
         }

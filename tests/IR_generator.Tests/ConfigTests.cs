@@ -97,6 +97,66 @@ public class ConfigTests
         Assert.Equal(Gen.AmpCount + 8, Main.TrvConfig.Nodes.Count);
     }
 
+    // edits the selected amplifier through the dialog, as a user does
+    static void EditAmp(FrmMain Main, Action<FrmAmp> Edit)
+    {
+        Timer TmrUser = new Timer { Interval = 100, Enabled = true };
+        TmrUser.Tick += (s, e) =>
+        {
+            FrmAmp Frm = Application.OpenForms.OfType<FrmAmp>().FirstOrDefault();
+            if (Frm != null)
+            {
+                TmrUser.Dispose();
+                Edit(Frm);
+            }
+        };
+        Click(Main, "Edit", "Amplifier...");
+    }
+
+    [Fact]
+    public void AmplifierSettingsAreEditedOnACopy()
+    {
+        FrmMain Main = new FrmMain();
+        Click(Main, "File", "New TDS 14041");
+        ClsAmpData Amp = Main.IrGen.AmpData[1];
+        ClsIrCode[][] Codes = Amp.Codes;
+        Main.SelectTag(new NodeTag(0, 1, 0, 0, 0));
+        EditAmp(Main, Frm =>
+        {
+            Frm.TxtName.Text = "KITCHEN";
+            Frm.ChkActive.Checked = true;
+            Frm.NumFlasher.Text = "3";
+            for (int i = 0; i < 8; i++)
+            {
+                Frm.CmbSource[i].SelectedIndex = i % 3;
+            }
+            Frm.BtnOk.PerformClick();
+        });
+        Assert.Equal("KITCHEN", Main.TrvConfig.Nodes[1].Text);
+        Assert.True(Amp.Active);
+        Assert.Equal(3, Amp.Flasher);
+        Assert.Equal(new[] { 0, 1, 2, 0, 1, 2, 0, 1 }, Amp.SourceType);
+        Assert.Same(Codes, Amp.Codes);
+
+        EditAmp(Main, Frm =>
+        {
+            Assert.Equal("External", Frm.CmbSource[2].Text);
+            Frm.TxtName.Text = "HALL";
+            Frm.CancelButton.PerformClick();
+        });
+        Assert.Equal("KITCHEN", Amp.Name);
+    }
+
+    [Fact]
+    public void SelectedNodeIsKeptToTheNextRun()
+    {
+        FrmMain Main = new FrmMain();
+        Main.Show();
+        Main.SelectTag(new NodeTag(2, 0, 3, 1, 2));
+        Main.Close();
+        Assert.Equal("2;0;3;1;2", new FrmMain().SelectedTag().ToString());
+    }
+
     [Theory]
     [InlineData("2;0;3;13;2", "2;0;3;13;2")]
     [InlineData("7;1;2;3;4", "0;0;0;0;0")]
