@@ -60,6 +60,7 @@ namespace IR_generator
                 SelectTag(new NodeTag(File.ReadAllText(SelectedFile)));
             }
         }
+
         // stops the interface and closes the port on leaving
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
