@@ -69,9 +69,10 @@ namespace IR_generator
                 Com.StopInt();
             }
             Com.Close();
-            if (SelectedTag() != null)
+            NodeTag Tag = SelectedTag();
+            if (Tag != null)
             {
-                File.WriteAllText(SelectedFile, SelectedTag().ToString());
+                File.WriteAllText(SelectedFile, Tag.ToString());
             }
             base.OnFormClosing(e);
         }
