@@ -63,8 +63,14 @@ namespace IR_generator
             {
                 Dest.SourceType[i] = this.SourceType[i];
             }
-            Dest.Codes = this.Codes;
-            Dest.IntSrcData = this.IntSrcData;
+            Dest.Codes = CopyCodes(this.Codes);
+            Dest.IntSrcData = Array.ConvertAll(this.IntSrcData, Src => Src == null ? null : new ClsSrcData { Name = Src.Name, Flasher = Src.Flasher, TDSType = (string[])Src.TDSType.Clone(), Codes = CopyCodes(Src.Codes) });
+        }
+
+        // a value copy of a table of ir codes
+        static ClsIrCode[][] CopyCodes(ClsIrCode[][] Codes)
+        {
+            return Array.ConvertAll(Codes, Row => Row == null ? null : Array.ConvertAll(Row, C => new ClsIrCode(C.Brand, C.Model, C.Description, C.Code == null ? null : (byte[])C.Code.Clone(), C.Freq)));
         }
     }
 }

@@ -545,7 +545,7 @@ namespace IR_generator
                 // checksum
                 Send[3] = Convert.ToByte((Send[0] + Send[1] + Send[2]) % 256);
                 Check = SndToIrGen(Send, 5000);
-                if (Check.Length > 12)
+                if (Check.Length > 13)
                 {
                     return Check.Substring(1, 13);
                 }
@@ -617,7 +617,7 @@ namespace IR_generator
                 Send[3] = Convert.ToByte((Send[0] + Send[1] + Send[2]) % 256);
                 Check = SndToIrGen(Send, 30000);
                 Out = Check.ToCharArray();
-                return "" + Convert.ToByte(Out[14]);
+                return Out.Length > 14 ? "" + Convert.ToByte(Out[14]) : "No Interface found";
             }
             else
             {

@@ -110,6 +110,11 @@ namespace IR_generator
             // a different type, set typeToDeserialize to the desired type.
             String exeAssembly = System.Reflection.Assembly.GetExecutingAssembly().FullName;
             typeToDeserialize = Type.GetType(String.Format("{0}, {1}", typeName, exeAssembly));
+            // only this program's own types are read: a file naming any other type is refused
+            if (typeToDeserialize == null || typeToDeserialize.Assembly != System.Reflection.Assembly.GetExecutingAssembly())
+            {
+                throw new System.Runtime.Serialization.SerializationException("Not a configuration type: " + typeName);
+            }
             return typeToDeserialize;
         }
     }

@@ -52,6 +52,13 @@ public class ConfigTests
         Assert.Equal("14045", Main.IrGen.TDS);
         Assert.Equal("XANTECH", Main.TrvConfig.Nodes[0].Text);
         Assert.Equal("Code 1.3: 6 bytes", Main.TrvConfig.Nodes[3].Nodes[7].Text);
+
+        // a file that holds another program's data is refused
+        using (FileStream Stream = File.Create(FileName))
+        {
+            new BinaryFormatter().Serialize(Stream, new OldIrGen());
+        }
+        Assert.Throws<SerializationException>(() => Main.OpenFile(FileName));
     }
 
     // a configuration as an older version wrote it: no TDS, its types in another assembly
@@ -119,7 +126,6 @@ public class ConfigTests
         FrmMain Main = new FrmMain();
         Click(Main, "File", "New TDS 14041");
         ClsAmpData Amp = Main.IrGen.AmpData[1];
-        ClsIrCode[][] Codes = Amp.Codes;
         Main.SelectTag(new NodeTag(0, 1, 0, 0, 0));
         EditAmp(Main, Frm =>
         {
@@ -136,7 +142,6 @@ public class ConfigTests
         Assert.True(Amp.Active);
         Assert.Equal(3, Amp.Flasher);
         Assert.Equal(new[] { 0, 1, 2, 0, 1, 2, 0, 1 }, Amp.SourceType);
-        Assert.Same(Codes, Amp.Codes);
 
         EditAmp(Main, Frm =>
         {
@@ -145,6 +150,15 @@ public class ConfigTests
             Frm.CancelButton.PerformClick();
         });
         Assert.Equal("KITCHEN", Amp.Name);
+
+        // the copy holds its own codes and sources
+        ClsAmpData Xantech = new ClsIrGen(14045).AmpData[0];
+        ClsAmpData Copy = new ClsAmpData();
+        Xantech.CopyTo(Copy);
+        Copy.Codes[0][0].Code[0] = 9;
+        Copy.IntSrcData[0].Codes[0][0] = null;
+        Assert.Equal(1, Xantech.Codes[0][0].Code[0]);
+        Assert.NotNull(Xantech.IntSrcData[0].Codes[0][0]);
     }
 
     [Fact]

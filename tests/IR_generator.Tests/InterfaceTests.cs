@@ -122,11 +122,13 @@ public class InterfaceTests : IClassFixture<Lines>
         Assert.Equal(Main.RmTxt.GetString("code_to_long"), Main.LblStatus.Text);
     }
 
-    // an interface that answers the ping, then "ER" or nothing
+    // an interface that answers the ping, then "ER", a short version or nothing
     [Theory]
-    [InlineData("ER", "IR_code_not_sent_IR_generator_error")]
-    [InlineData(null, "IR_code_not_sent_check_connections")]
-    public void FailedPlayShowsWhy(string Answer, string Text)
+    [InlineData("Code", "Test", "ER", "IR_code_not_sent_IR_generator_error")]
+    [InlineData("Code", "Test", null, "IR_code_not_sent_check_connections")]
+    [InlineData("Interface", "Version", "VSTAND-IN V1.", "No Interface found")]
+    [InlineData("Interface", "Address", "ER", "No Interface found")]
+    public void FailedCommandShowsWhy(string Menu, string Item, string Answer, string Text)
     {
         CommPort Device = new CommPort { PortName = Lines.Dir + "/device2", BaudRate = 9600, ByteSize = 8, ReadTimeout = 100 };
         Device.Open();
@@ -145,10 +147,10 @@ public class InterfaceTests : IClassFixture<Lines>
         Responder.Start();
         FrmMain Main = Lines.Open("pc2");
         Main.SelectTag(new NodeTag(1, 0, 0, 0, 0));
-        ConfigTests.Click(Main, "Code", "Test");
+        ConfigTests.Click(Main, Menu, Item);
         Running = false;
         Responder.Join();
         Device.Close();
-        Assert.Equal(Main.RmTxt.GetString(Text), Main.LblStatus.Text);
+        Assert.Equal(Main.RmTxt.GetString(Text) ?? Text, Main.LblStatus.Text);
     }
 }
