@@ -111,7 +111,7 @@ namespace IR_generator
             String exeAssembly = System.Reflection.Assembly.GetExecutingAssembly().FullName;
             typeToDeserialize = Type.GetType(String.Format("{0}, {1}", typeName, exeAssembly));
             // only this program's own types are read: a file naming any other type is refused
-            if (typeToDeserialize == null || typeToDeserialize.Assembly != System.Reflection.Assembly.GetExecutingAssembly())
+            if (typeToDeserialize == null || typeToDeserialize.Assembly.FullName != exeAssembly)
             {
                 throw new System.Runtime.Serialization.SerializationException("Not a configuration type: " + typeName);
             }
