@@ -483,7 +483,7 @@ namespace IR_generator
             }
             string Check = "";
             string Error = "";
-            bool success = false;
+            bool failed = false;
             byte[] Send = new byte[7];
             for (byte i = 1; i <= 8; i++)
             {
@@ -497,7 +497,7 @@ namespace IR_generator
                 Send[3] = i;
                 // checksum
                 Send[4] = Convert.ToByte((Send[0] + Send[1] + Send[2] + Send[3]) % 256);
-                if (success)
+                if (failed)
                 {
                     fm.LblProgress.Text = "Testing Chip " + i + "  Errors in " + Error;
                 }
@@ -514,12 +514,12 @@ namespace IR_generator
                 if (Check != "ok")
                 {
                     Error = Error + " " + i;
-                    success = true;
+                    failed = true;
                 }
             }
             fm.Close();
             fm.Dispose();
-            if (success)
+            if (failed)
             {
                 return "Errors in" + Error;
             }
