@@ -121,7 +121,7 @@ namespace IR_generator
         public bool PC_SAVETOI2C(byte[] IRcode)
         {
             byte[] Send = new byte[7];
-            byte CodeLength = 0;
+            byte CodeSum = 0;
             // Start cyladex message
             Send[0] = Convert.ToByte('T');
             // lengte van bericht
@@ -132,9 +132,9 @@ namespace IR_generator
             Send[4] = 0;
             for (int i = 0; i < IRcode.Length; i++)
             {
-                CodeLength = Convert.ToByte((CodeLength + IRcode[i]) % 256);
+                CodeSum = Convert.ToByte((CodeSum + IRcode[i]) % 256);
             }
-            Send[5] = CodeLength;
+            Send[5] = CodeSum;
             // checksum
             Send[6] = Convert.ToByte((Send[0] + Send[1] + Send[2] + Send[3] + Send[4] + Send[5]) % 256);
             string Check = SndToIrGen(Send, 5000);
@@ -185,7 +185,7 @@ namespace IR_generator
 
             string Check = "";
             byte[] Send = new byte[7];
-            byte CodeLength = 0;
+            byte CodeSum = 0;
             // Start cyladex message
             Send[0] = Convert.ToByte('T');
             // lengte van bericht
@@ -204,9 +204,9 @@ namespace IR_generator
             Send[4] = Convert.ToByte((IRcode.Length));
             for (int i = 0; i < IRcode.Length; i++)
             {
-                CodeLength = Convert.ToByte((CodeLength + IRcode[i]) % 256);
+                CodeSum = Convert.ToByte((CodeSum + IRcode[i]) % 256);
             }
-            Send[5] = CodeLength;
+            Send[5] = CodeSum;
             // checksum
             Send[6] = Convert.ToByte((Send[0] + Send[1] + Send[2] + Send[3] + Send[4] + Send[5]) % 256);
             Check = "";
