@@ -199,9 +199,9 @@ namespace IR_generator
             }
             else
             {
-		Send[3] = Convert.ToByte(flasher);
+                Send[3] = flasher;
             }
-            Send[4] = Convert.ToByte((IRcode.Length));
+            Send[4] = Convert.ToByte(IRcode.Length);
             for (int i = 0; i < IRcode.Length; i++)
             {
                 CodeSum = Convert.ToByte((CodeSum + IRcode[i]) % 256);
@@ -429,10 +429,10 @@ namespace IR_generator
                             AntwStr = "";
                             for (int x = 0; x < Count; x++)
                             {
-                                AntwStr = AntwStr + ((char)(Antwoord[x])).ToString();
+                                AntwStr = AntwStr + ((char)Antwoord[x]).ToString();
                             }
                             Application.DoEvents();
-                            if ((AntwStr != ""))
+                            if (AntwStr != "")
                             {
                                 if (AntwStr.StartsWith("OK") || AntwStr.StartsWith("ER") || Count >= 5)
                                 {
@@ -444,7 +444,7 @@ namespace IR_generator
                                 }
                             }
                         }
-                        TimedOut = (((DateTime.Now.Ticks - StartCntr) > 10000 * TmO_mSec));
+                        TimedOut = DateTime.Now.Ticks - StartCntr > TimeSpan.TicksPerMillisecond * TmO_mSec;
                     }
                     while (!(TimedOut || Completed));
                 }

@@ -34,12 +34,12 @@ namespace IR_generator
 
         public void CreateExtName(int Nr)
         {
-            this.Name = "EXTSOURCE " + Convert.ToString((int)(Nr + 1));
+            this.Name = "EXTSOURCE " + Convert.ToString(Nr + 1);
         }
 
         public void CreateIntName(int Nr)
         {
-            this.Name = "INTSOURCE " + Convert.ToString((int)(Nr + 1));
+            this.Name = "INTSOURCE " + Convert.ToString(Nr + 1);
         }
     }
 }
