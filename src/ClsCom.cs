@@ -209,7 +209,6 @@ namespace IR_generator
             Send[5] = CodeSum;
             // checksum
             Send[6] = Convert.ToByte((Send[0] + Send[1] + Send[2] + Send[3] + Send[4] + Send[5]) % 256);
-            Check = "";
             Check = SndToIrGen(Send, 1000);
             Console.WriteLine(Check);
             if (Check.ToLower() == "ok")
@@ -333,8 +332,7 @@ namespace IR_generator
 
                 Send[3] = Convert.ToByte(Send[0] + Send[1] + Send[2]);
             }
-            string Check = "";
-            Check = SndToIrGen(Send, TmO);
+            string Check = SndToIrGen(Send, TmO);
             if (Check == "ok")
             {
                 return true;
@@ -393,13 +391,12 @@ namespace IR_generator
             bool TimedOut = false;
             bool Completed;
             long StartCntr;
-            int Err = 0;
             string AntwStr = "";
             byte[] Antwoord = new byte[512];
 
             for (int i = 0; i < 3; i++)
             {
-                byte[] Ch_Read = new byte[500];
+                byte[] Ch_Read;
                 ComLib.Send(MsgToSnd);
 
                 try
@@ -450,7 +447,6 @@ namespace IR_generator
                 }
                 catch (Exception ex)
                 {
-                    Err++;
                     Console.WriteLine(ex.Message);
                 }
 
@@ -509,7 +505,6 @@ namespace IR_generator
                 fm.Val = 0;
                 Application.DoEvents();
 
-                Check = "";
                 Check = SndToIrGen(Send, 5000);
                 if (Check != "ok")
                 {

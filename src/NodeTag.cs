@@ -46,11 +46,9 @@ namespace IR_generator
         /// use as follows: NodeTag NodeTag_name = NodeTag([parameters]);
         public NodeTag(String Line)
         {
-            String[] TempstringArray = new String[20];
+            String[] Fields = Line.Split(';');
 
-            TempstringArray = Line.Split(';');
-
-            Type = Convert.ToInt16(TempstringArray[0]);
+            Type = Convert.ToInt16(Fields[0]);
 
             if (Type < 0 || Type > 3)
             {
@@ -62,10 +60,10 @@ namespace IR_generator
                 return;
             }
 
-            AmpNr = Convert.ToInt16(TempstringArray[1]);
-            SrcNr = Convert.ToInt16(TempstringArray[2]);
-            Item = Convert.ToInt16(TempstringArray[3]);
-            Code = Convert.ToInt16(TempstringArray[4]);
+            AmpNr = Convert.ToInt16(Fields[1]);
+            SrcNr = Convert.ToInt16(Fields[2]);
+            Item = Convert.ToInt16(Fields[3]);
+            Code = Convert.ToInt16(Fields[4]);
 
         }
 
